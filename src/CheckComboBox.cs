@@ -242,7 +242,9 @@ namespace RalveBex.Controls
         #region Evenement
         private void dropdownmenu_LostFocus()
         {
-            if (DropDown)
+            // Mono moves the focus to this control on a left press over it; its OnClick then
+            // closes the menu, which would otherwise be closed here and reopened there.
+            if (DropDown && !(MouseButtons == MouseButtons.Left && ClientRectangle.Contains(PointToClient(MousePosition))))
                 HideDropDownMenu();
         }
         #endregion
@@ -476,8 +478,8 @@ namespace RalveBex.Controls
                             s += v.Name + Separator;
                             foreach (var v1 in v.Items)
                             {
-                                if (!ItemsInShortCuts.Contains(v1))
-                                    ItemsInShortCuts.Add(v1);
+                                if (!ItemsInShortCuts.Contains(v1.ChkBox))
+                                    ItemsInShortCuts.Add(v1.ChkBox);
                             }
                         }
                         // Drops the trailing ", ". At least one name was appended, so the
