@@ -580,10 +580,9 @@ namespace RalveBex.Controls
             List<Shortcut> shortcutsToRemove = new List<Shortcut>();
             foreach (Shortcut s in _shortcuts)
             {
-                // Contains compares struct values including Index. Copies held by shortcuts keep
-                // the Index from when they were added, so once an earlier item has been removed
-                // and the list renumbered, a later item no longer matches its shortcut copies.
-                if (s.Items.Contains(itemIncludeToShortcut))
+                // Matched by check box: copies held by shortcuts keep the Index from when they
+                // were added, which ReIndexItems does not renumber.
+                if (s.Items.Exists(i => i.ChkBox == itemIncludeToShortcut.ChkBox))
                     shortcutsToRemove.Add(s);
             }
             foreach (Shortcut s in shortcutsToRemove)
