@@ -33,6 +33,12 @@ namespace RalveBex.Controls
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                stateFont.Dispose();
+                toolTip.Dispose();
+                dropdownmenu.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -180,6 +186,7 @@ namespace RalveBex.Controls
             // disposing.
             if (!Disposing && Parent != null)
                 AdjustMaximalSize();
+            base.OnParentChanged(e);
         }
         protected override void OnMove(EventArgs e)
         {
@@ -366,10 +373,11 @@ namespace RalveBex.Controls
             // p1 points down (menu closed), p2 points up (menu open).
             Point[] p1 = new Point[3] { new Point(leftMargin, topMargin), new Point(leftMargin + triangleSize, topMargin), new Point(leftMargin + triangleSize / 2, topMargin + triangleSize) };
             Point[] p2 = new Point[3] { new Point(leftMargin, topMargin + triangleSize), new Point(leftMargin + triangleSize, topMargin + triangleSize), new Point(leftMargin + triangleSize / 2, topMargin) };
+            using (Brush foreBrush = new SolidBrush(this.ForeColor))
             if (DropDown)
-                pe.Graphics.FillPolygon(SystemBrushes.FromSystemColor(this.ForeColor), p2);
+                pe.Graphics.FillPolygon(foreBrush, p2);
             else
-                pe.Graphics.FillPolygon(SystemBrushes.FromSystemColor(this.ForeColor), p1);
+                pe.Graphics.FillPolygon(foreBrush, p1);
         }
 
         private void ShowDropDownMenu()

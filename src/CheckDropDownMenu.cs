@@ -425,14 +425,21 @@ namespace RalveBex.Controls
             int widthSep = 0;
             int taborder = 0;
 
+            // Clear only removes controls, so the old separator is disposed; a new one is made
+            // below.
+            for (int c = _innerControl.Controls.Count - 1; c >= 0; c--)
+                if (_innerControl.Controls[c] is Separator)
+                    _innerControl.Controls[c].Dispose();
             _innerControl.Controls.Clear();
 
 
             foreach (Shortcut s in _shortcuts)
             {
                 CheckBox cb = s.ChkBox;
-                // Focus handlers are added again on every rebuild and never removed, so a box laid
-                // out n times runs them n times.
+                // Focus handlers are removed before being added, so a box laid out n times still
+                // runs them once.
+                cb.LostFocus -= new EventHandler(chkBox_LostFocus);
+                cb.GotFocus -= new EventHandler(chkBox_GotFocus);
                 cb.LostFocus += new EventHandler(chkBox_LostFocus);
                 cb.GotFocus += new EventHandler(chkBox_GotFocus);
                 cb.TabIndex = taborder;
@@ -466,12 +473,14 @@ namespace RalveBex.Controls
             foreach (InternalData i in _items)
             {
                 CheckBox cb = i.ChkBox;
+                cb.LostFocus -= new EventHandler(chkBox_LostFocus);
+                cb.GotFocus -= new EventHandler(chkBox_GotFocus);
                 cb.LostFocus += new EventHandler(chkBox_LostFocus);
                 cb.GotFocus += new EventHandler(chkBox_GotFocus);
                 cb.TabIndex = taborder;
                 _innerControl.Controls.Add(cb);
                 cb.AutoSize = true;
-                cb.Text = i.Obj.ToString();
+                cb.Text = Convert.ToString(i.Obj);
                 height = cb.Size.Height;
                 cb.Location = new Point(leftMargin, topMargin + widthSep + (lineNumber * (height + interLine)));
                 int tmpWidth = cb.Size.Width;

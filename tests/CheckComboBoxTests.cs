@@ -75,6 +75,8 @@ namespace RalveBex.Controls.Tests
             Assert.Equal(new object[] { "a" }, added);
             Assert.Equal(1, ranges);
             Assert.Equal(new object[] { "a", "b", "c" }, combo.Items);
+            combo.AddRange(new object[] { "d", null });
+            Assert.Equal(new object[] { "a", "b", "c", "d", null }, combo.Items);
         }
 
         [Fact]
@@ -164,6 +166,13 @@ namespace RalveBex.Controls.Tests
             Assert.False(MenuOpen);
             Assert.Equal(1, changes);
             Assert.Equal("1 Selected", Summary);
+            // Each layout of the menu must leave a box with one set of focus handlers.
+            int lost = 0;
+            Action count = () => lost++;
+            EventInfo hasLostFocus = Menu.GetType().GetEvent("HasLostFocus", Private);
+            hasLostFocus.GetAddMethod(true).Invoke(Menu, new object[] { Delegate.CreateDelegate(hasLostFocus.EventHandlerType, count.Target, count.Method) });
+            typeof(CheckBox).GetMethod("OnLostFocus", Private).Invoke(Rows[0], new object[] { EventArgs.Empty });
+            Assert.Equal(1, lost);
             Click();
             Click();
             Assert.False(MenuOpen);
@@ -197,6 +206,14 @@ namespace RalveBex.Controls.Tests
             Assert.Equal("3 Selected (Red, Blue)", toolTip.GetToolTip(combo));
             combo.SelectItem("d", true);
             Assert.Equal("4 Selected", Summary);
+            // The arrow is painted in any ForeColor, not only a system colour.
+            combo.ForeColor = Color.Red;
+            using (Bitmap bitmap = new Bitmap(combo.Width, combo.Height))
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                    Call("OnPaint", new PaintEventArgs(graphics, combo.ClientRectangle));
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(combo.Width - 9, 8).ToArgb());
+            }
         }
 
         [Fact]
