@@ -422,7 +422,7 @@ namespace RalveBex.Controls
             int maxHeight = 10;
             int maxWidth = 10;
             int lineNumber = 0;
-            int widthSep = 0;
+            int heightSep = 0;
             int taborder = 0;
 
             // Clear only removes controls, so the old separator is disposed; a new one is made
@@ -467,7 +467,7 @@ namespace RalveBex.Controls
                 sep.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
                 // Extra vertical space taken up by the separator row, added to the offset of every
                 // item row below it.
-                widthSep = 1 + 2 + 3;
+                heightSep = 1 + 2 + 3;
                 taborder++;
             }
             foreach (InternalData i in _items)
@@ -482,7 +482,7 @@ namespace RalveBex.Controls
                 cb.AutoSize = true;
                 cb.Text = Convert.ToString(i.Obj);
                 height = cb.Size.Height;
-                cb.Location = new Point(leftMargin, topMargin + widthSep + (lineNumber * (height + interLine)));
+                cb.Location = new Point(leftMargin, topMargin + heightSep + (lineNumber * (height + interLine)));
                 int tmpWidth = cb.Size.Width;
                 if (tmpWidth > maxWidth)
                     maxWidth = tmpWidth;
@@ -493,7 +493,7 @@ namespace RalveBex.Controls
 
             // Assumes every row has the last measured height. For example, 3 items and 1 shortcut
             // at height 17 give 5 + 6 + 4 × 19 + 5 = 92.
-            maxHeight = topMargin + widthSep + (((_items.Count + _shortcuts.Count) * (height + interLine))) +
+            maxHeight = topMargin + heightSep + (((_items.Count + _shortcuts.Count) * (height + interLine))) +
                         bottomMargin;
 
             RequireWidth = leftMargin + maxWidth + rightMargin;
