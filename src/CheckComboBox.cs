@@ -446,15 +446,14 @@ namespace RalveBex.Controls
 
         private void AdjustMaximalSize()
         {
-            Control _parent = Parent;
             // Space below the control inside the parent, less a scroll bar, a caption and 10 px.
             // For parent height 400, control at Y 50 with height 21, scroll bar 17 and caption 23:
             // 400 - 111 - 10 = 279.
-            int maximalHeight = _parent.Height - (Location.Y + Size.Height + SystemInformation.HorizontalScrollBarHeight + SystemInformation.CaptionHeight);
+            int maximalHeight = Parent.Height - (Location.Y + Size.Height + SystemInformation.HorizontalScrollBarHeight + SystemInformation.CaptionHeight);
             dropdownmenu.MaximalHeight = maximalHeight - 10;
             // Width from the control's left edge to the parent's right edge, less a vertical
             // scroll bar and 10 px.
-            int maximalWidth = _parent.Width - (Location.X + SystemInformation.VerticalScrollBarWidth);
+            int maximalWidth = Parent.Width - (Location.X + SystemInformation.VerticalScrollBarWidth);
             dropdownmenu.MaximalWidth = maximalWidth - 10;
             dropdownmenu.Refresh();
         }

@@ -298,8 +298,7 @@ namespace RalveBex.Controls
                 if (i.Obj == itemToFind)
                     return i.ChkBox.Checked;
             }
-            ItemNotFoundException ex = new ItemNotFoundException(itemToFind.ToString());
-            throw (ex);
+            throw new ItemNotFoundException(itemToFind.ToString());
         }
 
         /// <summary>
@@ -580,8 +579,7 @@ namespace RalveBex.Controls
                 if (i.Obj == itemToSearch)
                     return i;
             }
-            InternalData ret = new InternalData();
-            return ret;
+            return new InternalData();
         }
 
         private void RemoveShortcut(InternalData itemIncludeToShortcut)
@@ -637,7 +635,7 @@ namespace RalveBex.Controls
                 Shortcut cur = new Shortcut();
                 foreach (Shortcut s in _shortcuts)
                 {
-                    if (s.ChkBox == (CheckBox)sender)
+                    if (s.ChkBox == sender)
                     {
                         cur = s;
                         break;
