@@ -61,7 +61,7 @@ namespace RalveBex.Controls.Tests
             Assert.Equal(message, ex.Message);
         }
 
-        #region Jobs
+        #region Uses
         [Fact]
         public void AddItemAndAddRangeFillTheListInOrder()
         {
